@@ -163,9 +163,8 @@ namespace Microsoft.Msil
 
 		public override int GetHashCode()
 		{
-			// Hashing uses the declaration object while Equals compares names, so two different
-			// declarations with the same full name are equal but may hash differently.
-			return declaredType.GetHashCode();
+			// Hashes the full name, which is what Equals compares.
+			return FullName.GetHashCode();
 		}
 		public override bool Equals(object rhs)
 		{

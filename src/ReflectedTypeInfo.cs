@@ -245,11 +245,11 @@ namespace Microsoft.Msil
 			ConstructorInfo constructorInfo = null;
 			try
 			{
-				// Only public constructors are searched, unlike methods, fields, properties and
-				// events, which include non-public members.
+				// Instance constructors are searched among public ones only; a type initializer is
+				// always private, so the static lookup includes non-public constructors.
 				constructorInfo = reflectedType.GetConstructor(
 							BindingFlags.Public | 
-							(isStatic ? BindingFlags.Static : BindingFlags.Instance),
+							(isStatic ? BindingFlags.Static | BindingFlags.NonPublic : BindingFlags.Instance),
 							null,
 							TypeInfoArrayToTypeArray(parameters),
 							null);
@@ -327,15 +327,14 @@ namespace Microsoft.Msil
 		public override CodeTypeParameterCollection GetTypeParameters()
 		{
 			CodeTypeParameterCollection codeTypes = new CodeTypeParameterCollection();
-			// Unbound type parameters have a null FullName, so an open generic gives parameters
-			// with no name.
+			// Unbound type parameters have a null FullName, so they are named by their own name.
 			if (reflectedType.IsGenericType)
 			{
 
 				// Load up the parameters
 				foreach (Type genArg in reflectedType.GetGenericArguments())
 				{
-					codeTypes.Add(new CodeTypeParameter(genArg.FullName));
+					codeTypes.Add(new CodeTypeParameter(genArg.FullName != null ? genArg.FullName : genArg.Name));
 				}
 			}
 			return codeTypes;
