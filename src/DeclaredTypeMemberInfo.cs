@@ -125,13 +125,15 @@ namespace Microsoft.Msil
 		private CodeTypeReference CopyCodeTypeReference(CodeTypeReference type)
 		{
 			// Each caller gets a new reference, so writing Direction into UserData leaves the
-			// declaration untouched. TypeArguments are shared, not deep-copied.
+			// declaration untouched. TypeArguments are shared, not deep-copied; an array's belong to
+			// its element type, which the copy already shares, so only a non-array adds them.
 			CodeTypeReference copy = new CodeTypeReference();
 			copy.ArrayRank = type.ArrayRank;
 			copy.ArrayElementType = type.ArrayElementType;
 			copy.BaseType = type.BaseType;
 			copy.Options = type.Options;
-			copy.TypeArguments.AddRange(type.TypeArguments);
+			if (copy.ArrayElementType == null)
+				copy.TypeArguments.AddRange(type.TypeArguments);
 			return copy;
 		}
 

@@ -286,12 +286,14 @@ namespace Microsoft.Msil
 
 		public override TypeMemberInfo GetIndexerProperty(TypeResolver resolver, TypeInfo[] parameters)
 		{
+			if (parameters==null)
+				parameters = new TypeInfo[0];
+
 			PropertyInfo indexProp = null;
 			try
 			{
 			// Indexers are looked up under the name "Item" and include inherited ones, since no
-			// binding flags are passed. A null parameter list is not replaced with an empty one
-			// here.
+			// binding flags are passed.
 			indexProp = reflectedType.GetProperty("Item", TypeInfoArrayToTypeArray(parameters));
 			}
 			catch (AmbiguousMatchException)

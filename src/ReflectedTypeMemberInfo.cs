@@ -62,8 +62,8 @@ namespace Microsoft.Msil
 					return ((MethodBase)memberInfo).IsStatic;
 				if (memberInfo is PropertyInfo)
 				{
-					// A property counts as static if any of its public accessors is static.
-					foreach (MethodInfo m in ((PropertyInfo)memberInfo).GetAccessors())
+					// A property counts as static if any of its accessors, public or not, is static.
+					foreach (MethodInfo m in ((PropertyInfo)memberInfo).GetAccessors(true))
 					{
 						if (m.IsStatic)
 							return true;
@@ -72,7 +72,8 @@ namespace Microsoft.Msil
 				}
 				if (memberInfo is FieldInfo)
 					return ((FieldInfo)memberInfo).IsStatic;
-				// Events are always reported as non-static.
+				if (memberInfo is EventInfo)
+					return ((EventInfo)memberInfo).GetAddMethod(true).IsStatic;
 				return false;
 			}
 		}

@@ -29,6 +29,8 @@ namespace Microsoft.Msil.Tests
 			public string Name { get { return Label; } }
 			public string this[int index] { get { return Label; } }
 			public event EventHandler Changed { add { } remove { } }
+			public static event EventHandler Reset { add { } remove { } }
+			private static int Serial { get { return 0; } }
 		}
 
 		private static readonly TypeInfo IntInfo = new ReflectedTypeInfo(typeof(int));
@@ -153,6 +155,7 @@ namespace Microsoft.Msil.Tests
 			Assert.True(widget.GetProperty("Name").IsProperty);
 			Assert.Single(widget.GetIndexerProperty(Resolve, new TypeInfo[] { IntInfo }).GetParameterTypes());
 			Assert.True(widget.GetEvent("Changed").IsEvent);
+			Assert.Null(widget.GetIndexerProperty(Resolve, null));
 			Assert.Null(widget.GetField("Missing"));
 			Assert.Null(widget.GetProperty("Missing"));
 			Assert.Null(widget.GetEvent("Missing"));
@@ -190,8 +193,15 @@ namespace Microsoft.Msil.Tests
 			Assert.Equal(3, reflected.GetField("Count").GetStaticFieldValue());
 			Assert.True(reflected.GetField("Label").IsInitOnly);
 			Assert.True(reflected.GetMethod(Resolve, "get_Name", null).IsSpecialName);
+			Assert.True(reflected.GetEvent("Reset").IsStatic && !reflected.GetEvent("Changed").IsStatic);
+			Assert.True(reflected.GetProperty("Serial").IsStatic);
 
-			TypeInfo declared = new DeclaredTypeInfo(DeclareWidget(), "Shop.Widget");
+			CodeTypeDeclaration declaration = DeclareWidget();
+			CodeMemberMethod sort = new CodeMemberMethod();
+			sort.Name = "Sort";
+			sort.Parameters.Add(new CodeParameterDeclarationExpression(typeof(List<int>[]), "lists"));
+			declaration.Members.Add(sort);
+			TypeInfo declared = new DeclaredTypeInfo(declaration, "Shop.Widget");
 			TypeMemberInfo declaredScale = declared.GetMethod(Resolve, "Scale", new TypeInfo[] { StringInfo, IntInfo });
 			Assert.Equal("Scale", declaredScale.Name);
 			Assert.Same(declared, declaredScale.DeclaringTypeInfo);
@@ -204,6 +214,9 @@ namespace Microsoft.Msil.Tests
 			Assert.Equal(3, count.GetStaticFieldValue());
 			Assert.True(declared.GetField("Limit").IsInitOnly);
 			Assert.Equal("System.Void", declared.GetConstructor(Resolve, new TypeInfo[] { IntInfo }).ReturnType.BaseType);
+			// A generic array parameter keeps its one type argument, in the copy and the declaration.
+			Assert.Single(declared.GetMethod(Resolve, "Sort", new TypeInfo[] { TypeInfo.NullTypeInfo }).GetParameterTypes()[0].TypeArguments);
+			Assert.Single(sort.Parameters[0].Type.TypeArguments);
 		}
 
 		[Fact]
