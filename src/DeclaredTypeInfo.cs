@@ -258,8 +258,8 @@ namespace Microsoft.Msil
 			// never returns null. This stands for the default constructor a class gets implicitly.
 			CodeTypeMember ctor = 
 				isStatic ?
-				(CodeTypeMember)new CodeTypeConstructor( ) :
-				(CodeTypeMember)new CodeConstructor( );
+				new CodeTypeConstructor( ) :
+				new CodeConstructor( );
 
 			return new DeclaredTypeMemberInfo(this, ctor, this.FullName + "." + (isStatic ? ".cctor" : ".ctor"));
 		}
